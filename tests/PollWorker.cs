@@ -1,0 +1,17 @@
+using System;
+
+namespace Com.Toolkit.ThreadEx.Tests
+{
+    /// <summary>
+    /// Caller's subclass that runs the test's handler.
+    /// </summary>
+    public class PollWorker : SyncPollProcess<string>, IQueueWorker
+    {
+        public Action<TransferValueEvent<string>> Handler { get; set; }
+
+        protected override void OnStateChanged(TransferValueEvent<string> eventArgs)
+        {
+            Handler(eventArgs);
+        }
+    }
+}
