@@ -32,8 +32,7 @@ namespace Com.Toolkit.ThreadEx
         }
 
         /// <summary>
-        /// EndInvoke rethrows whatever OnStateChanged threw; only ArgumentNullException is caught
-        /// and logged here.
+        /// EndInvoke rethrows whatever OnStateChanged threw; it is logged here.
         /// </summary>
         private void callBackMethod(IAsyncResult ar)
         {
@@ -41,7 +40,7 @@ namespace Com.Toolkit.ThreadEx
             {
                 ((TransferValueEventHandler<T>)ar.AsyncState).EndInvoke(ar);
             }
-            catch (ArgumentNullException ex)
+            catch (Exception ex)
             {
                 this.AddLog("error", ex.Message);
             }

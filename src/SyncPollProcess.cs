@@ -156,15 +156,16 @@ namespace Com.Toolkit.ThreadEx
                         {
                             _queue.TryDequeue(out t);
                         }
-                        // Reached only after a handled item; if OnStateChanged throws, the flag
-                        // stays Processing and no later task starts.
-                        Interlocked.Exchange(ref isProcessing, UnProcessing);
                     }
                 }
             }
             catch (Exception ex)
             {
                 this.AddLog("error", ex.Message);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref isProcessing, UnProcessing);
             }
 
         }

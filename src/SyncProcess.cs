@@ -175,15 +175,16 @@ namespace Com.Toolkit.ThreadEx
                         {
                             _queue.TryDequeue(out t);
                         }
-                        // Skipped if OnStateChanged throws, which leaves the flag set and stops
-                        // further processing.
-                        Interlocked.Exchange(ref isProcessing, UnProcessing);
                     }
                 }
             }
             catch (Exception ex)
             {
                 this.AddLog("error", ex.Message);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref isProcessing, UnProcessing);
             }
 
         }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Com.Toolkit.ThreadEx.Tests
@@ -8,6 +11,38 @@ namespace Com.Toolkit.ThreadEx.Tests
     /// </summary>
     public class QueueWorkerTests
     {
+        static readonly TimeSpan Limit = TimeSpan.FromSeconds(30);
+
+        [Theory]
+        [InlineData(typeof(SyncWorker))]
+        [InlineData(typeof(PollWorker))]
+        public void WorkerGoesOnAfterAThrowingHandlerAndANullHead(Type type)
+        {
+            var seen = new ConcurrentQueue<string>();
+            var logs = new ConcurrentQueue<LogRecordInfo>();
+            var worker = (IQueueWorker)Activator.CreateInstance(type);
+            worker.OnExceptionLog += logs.Enqueue;
+            worker.Handler = e =>
+            {
+                seen.Enqueue(e.Obj);
+                if (e.Obj == "bad" && seen.Count == 1)
+                {
+                    throw new InvalidOperationException("boom");
+                }
+                e.IsComplete = true;
+            };
+            worker.ChangeState("bad");
+            worker.SyncQueue.Enqueue(null);
+            worker.ChangeState("b");
+            worker.Register("w");
+
+            Assert.True(SpinWait.SpinUntil(() => worker.Count == 0, Limit));
+            Assert.Equal(new[] { "bad", "bad", "b" }, seen.ToArray());
+            var log = logs.Single();
+            Assert.Equal(new[] { type.Name, "w", "error", "boom" }, new[] { log.ClassName, log.Position, log.Type, log.Content });
+            worker.Dispose();
+        }
+
         [Theory]
         [InlineData(typeof(SyncWorker))]
         [InlineData(typeof(PollWorker))]
