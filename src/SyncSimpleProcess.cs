@@ -15,7 +15,7 @@ namespace Com.Toolkit.ThreadEx
         public event WritePlcDataDelegate OnWritePlcData;
         public event WriteTPlcDataDelegate OnWriteTPlcData;
         /// <summary>
-        /// Declared but the plain queues are used without it, from both callers and the worker
+        /// Guards the two queues and the clear request, used from both callers and the worker
         /// thread.
         /// </summary>
         private object lockObj = new object();
@@ -25,8 +25,8 @@ namespace Com.Toolkit.ThreadEx
 
         private Thread thread;
         /// <summary>
-        /// Plain Queue, not concurrent; ChangeState runs on the caller's thread while doWork reads
-        /// it.
+        /// Plain Queue, used under lockObj; ChangeState runs on the caller's thread while doWork
+        /// reads it.
         /// </summary>
         private Queue<T> _queue;
         private Queue<T> _wait_queue;
@@ -72,7 +72,10 @@ namespace Com.Toolkit.ThreadEx
             }
             if (!isWorking) return;
             // Set wakes the worker if it is waiting in WaitOne.
-            _queue.Enqueue(state);
+            lock (lockObj)
+            {
+                _queue.Enqueue(state);
+            }
             autoEvent.Set();
         }
 
@@ -88,11 +91,14 @@ namespace Com.Toolkit.ThreadEx
         /// </summary>
         public void ChangeWaitState(T state)
         {
-            if (state != null)
+            lock (lockObj)
             {
-                _wait_queue.Enqueue(state);
+                if (state != null)
+                {
+                    _wait_queue.Enqueue(state);
+                }
+                isClearQueue = true;
             }
-            isClearQueue = true;
             autoEvent.Set();
         }
 
@@ -100,8 +106,8 @@ namespace Com.Toolkit.ThreadEx
         public void Dispose()
         {
             isWorking = false;
-            // Only signals stop; a worker blocked in WaitOne does not wake until ChangeState or
-            // ChangeWaitState sets the event.
+            // Wakes a worker blocked in WaitOne so it sees the stop.
+            autoEvent.Set();
             System.Threading.Thread.Sleep(_time + 10);
         }
 
@@ -116,15 +122,44 @@ namespace Com.Toolkit.ThreadEx
                         thread.Interrupt();
                         break;
                     }
-                    if (_queue.Count > 0)
+                    T t = default(T);
+                    bool hasItem;
+                    // The queues are only touched under lockObj, and OnStateChanged runs outside
+                    // it so a caller's ChangeState never waits for a running handler.
+                    lock (lockObj)
                     {
-                        T t = _queue.Peek();
-                        if (t != null)
+                        hasItem = _queue.Count > 0;
+                        if (hasItem)
                         {
-                            TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
-                            this.OnStateChanged(eventArgs1);
-                            // An incomplete item stays at the head and is handled again on the
-                            // next pass with no delay.
+                            t = _queue.Peek();
+                            if (t == null)
+                            {
+                                _queue.Dequeue();
+                                continue;
+                            }
+                        }
+                        else if (_wait_queue.Count > 0)
+                        {
+                            // Wait items move over only when the main queue is empty, and in their
+                            // enqueue order.
+                            while (_wait_queue.Count > 0)
+                            {
+                                _queue.Enqueue(_wait_queue.Dequeue());
+                            }
+                            // Clears the request here so a clear asked for before the move does
+                            // not drop the items just moved over.
+                            isClearQueue = false;
+                            continue;
+                        }
+                    }
+                    if (hasItem)
+                    {
+                        TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
+                        this.OnStateChanged(eventArgs1);
+                        // An incomplete item stays at the head and is handled again on the
+                        // next pass with no delay.
+                        lock (lockObj)
+                        {
                             if (eventArgs1.IsComplete)
                             {
                                 _queue.Dequeue();
@@ -135,22 +170,6 @@ namespace Com.Toolkit.ThreadEx
                                 isClearQueue = false;
                             }
                         }
-                        else
-                        {
-                            _queue.Dequeue();
-                        }
-                    }
-                    else if (_wait_queue.Count > 0)
-                    {
-                        // Wait items move over only when the main queue is empty, and in their
-                        // enqueue order.
-                        while (_wait_queue.Count > 0)
-                        {
-                            _queue.Enqueue(_wait_queue.Dequeue());
-                        }
-                        // Clears the request here so a clear asked for before the move does not
-                        // drop the items just moved over.
-                        isClearQueue = false;
                     }
                     else
                     {

@@ -103,5 +103,58 @@ namespace Com.Toolkit.ThreadEx.Tests
             Assert.False(unattached.WriteT(3, "D200", "x"));
             worker.Dispose();
         }
+
+        [Fact]
+        public void ItemsFedFromSeveralThreadsAreAllHandled()
+        {
+            const int PerThread = 20000;
+            int handled = 0;
+            var errors = new ConcurrentQueue<Exception>();
+            var worker = new SimpleWorker();
+            worker.Handler = e =>
+            {
+                Interlocked.Increment(ref handled);
+                e.IsComplete = true;
+            };
+            worker.Register("m");
+            var feeders = Enumerable.Range(0, 4).Select(n => new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < PerThread; i++)
+                    {
+                        worker.ChangeState(n + ":" + i);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    errors.Enqueue(ex);
+                }
+            })).ToList();
+            feeders.ForEach(t => t.Start());
+            feeders.ForEach(t => t.Join());
+
+            Assert.Empty(errors);
+            Assert.True(SpinWait.SpinUntil(() => handled == 4 * PerThread && worker.Count == 0, Limit));
+            worker.Dispose();
+        }
+
+        [Fact]
+        public void DisposeEndsAnIdleWorkerThread()
+        {
+            Thread workerThread = null;
+            var worker = new SimpleWorker();
+            worker.Handler = e =>
+            {
+                workerThread = Thread.CurrentThread;
+                e.IsComplete = true;
+            };
+            worker.Register("d");
+            worker.ChangeState("x");
+            Assert.True(SpinWait.SpinUntil(() => workerThread != null && (workerThread.ThreadState & ThreadState.WaitSleepJoin) != 0, Limit));
+
+            worker.Dispose();
+            Assert.True(SpinWait.SpinUntil(() => !workerThread.IsAlive, Limit));
+        }
     }
 }
