@@ -11,6 +11,8 @@ namespace Com.Toolkit.ThreadEx.Tests
     {
         Action<TransferValueEvent<string>> Handler { get; set; }
 
+        int Times { set; }
+
         int Count { get; }
 
         ConcurrentQueue<string> SyncQueue { get; }

@@ -13,6 +13,32 @@ namespace Com.Toolkit.ThreadEx.Tests
     {
         static readonly TimeSpan Limit = TimeSpan.FromSeconds(30);
 
+        /// <summary>
+        /// A is left unfinished once: SyncProcess retries it at the head while B waits,
+        /// SyncPollProcess moves it behind B.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(SyncWorker), "A,A,B")]
+        [InlineData(typeof(PollWorker), "A,B,A")]
+        public void UnfinishedItemIsHandedAgain(Type type, string expected)
+        {
+            var seen = new ConcurrentQueue<string>();
+            var worker = (IQueueWorker)Activator.CreateInstance(type);
+            worker.Times = 1;
+            worker.Handler = e =>
+            {
+                seen.Enqueue(e.Obj);
+                e.IsComplete = e.Obj != "A" || seen.Count(s => s == "A") > 1;
+            };
+            worker.ChangeState("A");
+            worker.ChangeState("B");
+            worker.Register("u");
+
+            Assert.True(SpinWait.SpinUntil(() => worker.Count == 0, Limit));
+            Assert.Equal(expected, string.Join(",", seen));
+            worker.Dispose();
+        }
+
         [Theory]
         [InlineData(typeof(SyncWorker))]
         [InlineData(typeof(PollWorker))]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -9,26 +8,6 @@ namespace Com.Toolkit.ThreadEx.Tests
     public class SyncProcessTests
     {
         static readonly TimeSpan Limit = TimeSpan.FromSeconds(30);
-
-        [Fact]
-        public void UnfinishedHeadIsRetriedAndItemsBehindWait()
-        {
-            var seen = new ConcurrentQueue<string>();
-            var worker = new SyncWorker { Times = 1 };
-            worker.Handler = e =>
-            {
-                seen.Enqueue(e.Obj);
-                e.IsComplete = e.Obj != "A" || seen.Count(s => s == "A") > 1;
-            };
-            worker.ChangeState("A");
-            worker.ChangeState("B");
-            worker.ChangeState("C");
-            worker.Register("s");
-
-            Assert.True(SpinWait.SpinUntil(() => worker.Count == 0, Limit));
-            Assert.Equal(new[] { "A", "A", "B", "C" }, seen.ToArray());
-            worker.Dispose();
-        }
 
         [Fact]
         public void WritePlcDataTriesThreeTimesThenGivesUp()
