@@ -144,7 +144,15 @@ namespace Com.Toolkit.ThreadEx
                     else
                     {
                         TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
-                        this.OnStateChanged(eventArgs1);
+                        try
+                        {
+                            this.OnStateChanged(eventArgs1);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A throwing handler leaves the item unfinished, so it too moves back.
+                            this.AddLog("error", ex.Message);
+                        }
                         // An unfinished item is copied to the tail and the head copy removed, so,
                         // for a queue A,B with A unfinished, the next pass sees B,A.
                         if (!eventArgs1.IsComplete)

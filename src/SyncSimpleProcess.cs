@@ -155,7 +155,16 @@ namespace Com.Toolkit.ThreadEx
                     if (hasItem)
                     {
                         TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
-                        this.OnStateChanged(eventArgs1);
+                        try
+                        {
+                            this.OnStateChanged(eventArgs1);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A throwing handler leaves the item unfinished, so a clear request
+                            // still takes effect.
+                            this.AddLog("error", ex.Message);
+                        }
                         // An incomplete item stays at the head and is handled again on the
                         // next pass with no delay.
                         lock (lockObj)

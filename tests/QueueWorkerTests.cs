@@ -39,10 +39,14 @@ namespace Com.Toolkit.ThreadEx.Tests
             worker.Dispose();
         }
 
+        /// <summary>
+        /// A handler that throws leaves its item unfinished, so each worker hands it again by its
+        /// own rule.
+        /// </summary>
         [Theory]
-        [InlineData(typeof(SyncWorker))]
-        [InlineData(typeof(PollWorker))]
-        public void WorkerGoesOnAfterAThrowingHandlerAndANullHead(Type type)
+        [InlineData(typeof(SyncWorker), "bad,bad,b")]
+        [InlineData(typeof(PollWorker), "bad,b,bad")]
+        public void WorkerGoesOnAfterAThrowingHandlerAndANullHead(Type type, string expected)
         {
             var seen = new ConcurrentQueue<string>();
             var logs = new ConcurrentQueue<LogRecordInfo>();
@@ -63,7 +67,7 @@ namespace Com.Toolkit.ThreadEx.Tests
             worker.Register("w");
 
             Assert.True(SpinWait.SpinUntil(() => worker.Count == 0, Limit));
-            Assert.Equal(new[] { "bad", "bad", "b" }, seen.ToArray());
+            Assert.Equal(expected, string.Join(",", seen));
             var log = logs.Single();
             Assert.Equal(new[] { type.Name, "w", "error", "boom" }, new[] { log.ClassName, log.Position, log.Type, log.Content });
             worker.Dispose();

@@ -38,13 +38,14 @@ namespace Com.Toolkit.ThreadEx.Tests
         {
             Assert.Equal(new[] { "A", "B", "W" }, HoldBack(headCompletes: true));
             Assert.Equal(new[] { "A", "W" }, HoldBack(headCompletes: false));
+            Assert.Equal(new[] { "A", "W" }, HoldBack(headCompletes: false, headThrows: true));
         }
 
         /// <summary>
         /// While the handler holds head item A, queues B and the held-back W, then lets A finish
-        /// or leaves it unfinished.
+        /// or leaves it unfinished, by a throw if asked.
         /// </summary>
-        static string[] HoldBack(bool headCompletes)
+        static string[] HoldBack(bool headCompletes, bool headThrows = false)
         {
             var gate = new ManualResetEventSlim(false);
             var seen = new ConcurrentQueue<string>();
@@ -55,6 +56,10 @@ namespace Com.Toolkit.ThreadEx.Tests
                 if (e.Obj == "A")
                 {
                     gate.Wait(Limit);
+                    if (headThrows)
+                    {
+                        throw new InvalidOperationException("A");
+                    }
                 }
                 e.IsComplete = headCompletes || e.Obj != "A";
             };
