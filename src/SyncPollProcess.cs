@@ -132,21 +132,21 @@ namespace Com.Toolkit.ThreadEx
                 Interlocked.Exchange(ref isProcessing, UnProcessing);
                 return;
             }
-            T t = default(T);
+            T item = default(T);
             try
             {
-                if (_queue.TryPeek(out t))
+                if (_queue.TryPeek(out item))
                 {
-                    if (t == null)
+                    if (item == null)
                     {
-                        _queue.TryDequeue(out t);
+                        _queue.TryDequeue(out item);
                     }
                     else
                     {
-                        TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
+                        TransferValueEvent<T> eventArgs = new TransferValueEvent<T>(item);
                         try
                         {
-                            this.OnStateChanged(eventArgs1);
+                            this.OnStateChanged(eventArgs);
                         }
                         catch (Exception ex)
                         {
@@ -155,14 +155,14 @@ namespace Com.Toolkit.ThreadEx
                         }
                         // An unfinished item is copied to the tail and the head copy removed, so,
                         // for a queue A,B with A unfinished, the next pass sees B,A.
-                        if (!eventArgs1.IsComplete)
+                        if (!eventArgs.IsComplete)
                         {
-                            _queue.Enqueue(t);
-                            _queue.TryDequeue(out t);
+                            _queue.Enqueue(item);
+                            _queue.TryDequeue(out item);
                         }
                         else
                         {
-                            _queue.TryDequeue(out t);
+                            _queue.TryDequeue(out item);
                         }
                     }
                 }

@@ -156,24 +156,24 @@ namespace Com.Toolkit.ThreadEx
                 Interlocked.Exchange(ref isProcessing, UnProcessing);
                 return;
             }
-            T t = default(T);
+            T item = default(T);
             try
             {
-                if (_queue.TryPeek(out t))
+                if (_queue.TryPeek(out item))
                 {
-                    if (t == null)
+                    if (item == null)
                     {
-                        _queue.TryDequeue(out t);
+                        _queue.TryDequeue(out item);
                     }
                     else
                     {
-                        TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
-                        this.OnStateChanged(eventArgs1);
+                        TransferValueEvent<T> eventArgs = new TransferValueEvent<T>(item);
+                        this.OnStateChanged(eventArgs);
                         // An item not marked complete is left at the head, so a handler that never
                         // completes it blocks every item behind it.
-                        if (eventArgs1.IsComplete)
+                        if (eventArgs.IsComplete)
                         {
-                            _queue.TryDequeue(out t);
+                            _queue.TryDequeue(out item);
                         }
                     }
                 }
@@ -203,21 +203,21 @@ namespace Com.Toolkit.ThreadEx
         /// </summary>
         protected bool WritePlcData(int plcIndex, string itemName, int[] data)
         {
-            bool flag = false;
+            bool written = false;
             if (OnWritePlcData != null)
             {
                 int i = 3;
-                while (i > 0 && !flag)
+                while (i > 0 && !written)
                 {
                     i--;
-                    flag = OnWritePlcData(plcIndex, itemName, data);
-                    if (!flag)
+                    written = OnWritePlcData(plcIndex, itemName, data);
+                    if (!written)
                     {
                         Thread.Sleep(_time);
                     }
                 }
             }
-            return flag;
+            return written;
         }
 
         protected abstract void OnStateChanged(TransferValueEvent<T> eventArgs);

@@ -122,7 +122,7 @@ namespace Com.Toolkit.ThreadEx
                         thread.Interrupt();
                         break;
                     }
-                    T t = default(T);
+                    T item = default(T);
                     bool hasItem;
                     // The queues are only touched under lockObj, and OnStateChanged runs outside
                     // it so a caller's ChangeState never waits for a running handler.
@@ -131,8 +131,8 @@ namespace Com.Toolkit.ThreadEx
                         hasItem = _queue.Count > 0;
                         if (hasItem)
                         {
-                            t = _queue.Peek();
-                            if (t == null)
+                            item = _queue.Peek();
+                            if (item == null)
                             {
                                 _queue.Dequeue();
                                 continue;
@@ -154,10 +154,10 @@ namespace Com.Toolkit.ThreadEx
                     }
                     if (hasItem)
                     {
-                        TransferValueEvent<T> eventArgs1 = new TransferValueEvent<T>(t);
+                        TransferValueEvent<T> eventArgs = new TransferValueEvent<T>(item);
                         try
                         {
-                            this.OnStateChanged(eventArgs1);
+                            this.OnStateChanged(eventArgs);
                         }
                         catch (Exception ex)
                         {
@@ -169,7 +169,7 @@ namespace Com.Toolkit.ThreadEx
                         // next pass with no delay.
                         lock (lockObj)
                         {
-                            if (eventArgs1.IsComplete)
+                            if (eventArgs.IsComplete)
                             {
                                 _queue.Dequeue();
                             }
@@ -207,12 +207,12 @@ namespace Com.Toolkit.ThreadEx
         /// </summary>
         protected bool WritePlcData(int plcIndex, string itemName, int[] data)
         {
-            bool flag = false;
+            bool written = false;
             if (OnWritePlcData != null)
             {
-                flag = OnWritePlcData(plcIndex, itemName, data);
+                written = OnWritePlcData(plcIndex, itemName, data);
             }
-            return flag;
+            return written;
         }
 
         /// <summary>
@@ -220,12 +220,12 @@ namespace Com.Toolkit.ThreadEx
         /// </summary>
         protected bool WriteTPlcData(int plcIndex, string itemName, object data)
         {
-            bool flag = false;
+            bool written = false;
             if (OnWriteTPlcData != null)
             {
-                flag = OnWriteTPlcData(plcIndex, itemName, data);
+                written = OnWriteTPlcData(plcIndex, itemName, data);
             }
-            return flag;
+            return written;
         }
 
         protected abstract void OnStateChanged(TransferValueEvent<T> eventArgs);
