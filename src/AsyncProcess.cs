@@ -20,10 +20,10 @@ namespace Com.Toolkit.ThreadEx
         {
             try
             {
-                TransferValueEventHandler<T> eventArgs = new TransferValueEventHandler<T>(this.OnStateChanged);
+                TransferValueEventHandler<T> handler = this.OnStateChanged;
                 // The delegate is passed as the async state so the callback can cast it back and
                 // call EndInvoke on the same instance.
-                eventArgs.BeginInvoke(new TransferValueEvent<T>(state), new AsyncCallback(callBackMethod), eventArgs);
+                handler.BeginInvoke(new TransferValueEvent<T>(state), callBackMethod, handler);
             }
             catch (Exception ex)
             {
