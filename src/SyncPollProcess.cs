@@ -72,7 +72,7 @@ namespace Com.Toolkit.ThreadEx
         {
             isWorking = false;
             // Gives the worker loop time to see isWorking is false before the queue is drained.
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
             while (!_queue.IsEmpty)
             {
                 try

@@ -77,7 +77,7 @@ namespace Com.Toolkit.ThreadEx
         {
             isWorking = false;
             // Lets the worker loop stop before the queue is drained.
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
             while (!_queue.IsEmpty)
             {
                 try

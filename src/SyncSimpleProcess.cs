@@ -108,7 +108,7 @@ namespace Com.Toolkit.ThreadEx
             isWorking = false;
             // Wakes a worker blocked in WaitOne so it sees the stop.
             autoEvent.Set();
-            System.Threading.Thread.Sleep(_time + 10);
+            Thread.Sleep(_time + 10);
         }
 
         void doWork()
