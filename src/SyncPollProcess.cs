@@ -114,7 +114,7 @@ namespace Com.Toolkit.ThreadEx
             _queue.Enqueue(state);
         }
 
-        bool IsProcessingItem()
+        bool TryStartProcessing()
         {
             // True only for the caller that moved the flag from UnProcessing to Processing, which
             // then must reset it.
@@ -196,7 +196,7 @@ namespace Com.Toolkit.ThreadEx
                     }
                     else
                     {
-                        if (isWorking && this.IsProcessingItem())
+                        if (isWorking && this.TryStartProcessing())
                         {
                             // Checked again after taking the flag because Dispose can drain the
                             // queue in between.

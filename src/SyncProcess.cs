@@ -117,7 +117,7 @@ namespace Com.Toolkit.ThreadEx
                     }
                     else
                     {
-                        if (isWorking && this.IsProcessingItem())
+                        if (isWorking && this.TryStartProcessing())
                         {
                             // Queue may have been drained by Dispose after the flag was taken.
                             if (!_queue.IsEmpty)
@@ -141,7 +141,7 @@ namespace Com.Toolkit.ThreadEx
             }
         }
 
-        bool IsProcessingItem()
+        bool TryStartProcessing()
         {
             // Only one caller wins the swap from UnProcessing to Processing.
             return (Interlocked.CompareExchange(ref isProcessing, Processing, UnProcessing)
